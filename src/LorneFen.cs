@@ -1,15 +1,15 @@
 internal sealed record DiskCapacitySelection(
     long? SizeBytes,
-    string SizeBytesText,
+    string? SizeBytesText,
     long? RawSizeBytes,
-    string RawSizeBytesText,
+    string? RawSizeBytesText,
     string CapacitySource,
     string State,
     bool CorrectionApplied,
     string ReasonCode,
-    string NamespaceBlockCountText,
-    string LbaDataSizeExponentText,
-    string LogicalBlockSizeBytesText);
+    string? NamespaceBlockCountText = null,
+    string? LbaDataSizeExponentText = null,
+    string? LogicalBlockSizeBytesText = null);
 
 /// <summary>
 /// Namespace capacity is the block count times a block size of 2 to the exponent.
