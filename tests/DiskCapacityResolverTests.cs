@@ -50,6 +50,18 @@ public class DiskCapacityResolverTests
         Assert.Equal("512", selection.LogicalBlockSizeBytesText);
     }
 
+    [Fact]
+    public void FlbasBitsFiveAndSixPickHighLbaFormat()
+    {
+        // FLBAS 0x21 picks format 17; formats 0 and 1 hold the decoy exponent 12.
+        var data = NamespaceData(12, flbas: 0x21);
+        data[128 + 17 * 4 + 2] = 9;
+
+        var selection = DiskCapacityResolver.Resolve(RawBlocks, "NVMe Namespace Size", data, null, 1953525168);
+
+        Assert.Equal(1000204886016L, selection.SizeBytes);
+    }
+
     [Theory]
     [InlineData("NVMe Namespace Capacity", 100UL, 200UL, "100")]
     [InlineData("NVMe Namespace Size", 100UL, 200UL, "200")]
@@ -65,7 +77,7 @@ public class DiskCapacityResolverTests
     [Theory]
     [InlineData(0, 1, 9, 100UL)]
     [InlineData(132, 1, 9, 100UL)]
-    [InlineData(4096, 0x21, 9, 100UL)]
+    [InlineData(4096, 0x11, 9, 100UL)]
     [InlineData(4096, 1, 8, 100UL)]
     [InlineData(4096, 1, 32, 100UL)]
     [InlineData(4096, 1, 9, 0UL)]
