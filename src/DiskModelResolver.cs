@@ -49,7 +49,7 @@ internal static class DiskModelResolver
 
     /// <summary>
     /// Order matters: the first identity whose vendor alias matches decides the result, and later
-    /// identities and the lead-token fallback are never tried.
+    /// identities and the distinctive-word fallback are never tried.
     /// </summary>
     private static readonly VendorIdentityDefinition[] VendorIdentityDefinitions =
     [
@@ -287,12 +287,12 @@ internal static class DiskModelResolver
 
         // For unknown vendors, any distinctive word of at least two characters in the vendor name
         // serves as evidence, e.g. "ACME STORAGE" yields just "ACME".
-        var vendorLeadToken = normalizedVendorName
+        var distinctiveVendorTokens = normalizedVendorName
             .Split(' ', StringSplitOptions.RemoveEmptyEntries)
             .Where(token => token.Length >= 2 && !GenericVendorWords.Contains(token))
             .ToArray();
 
-        return vendorLeadToken.Any(token => ContainsIdentityAlias(normalizedCandidate, token));
+        return distinctiveVendorTokens.Any(token => ContainsIdentityAlias(normalizedCandidate, token));
     }
 
     private static bool ContainsIdentityAlias(string normalizedValue, string alias)
