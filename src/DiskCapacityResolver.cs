@@ -126,13 +126,13 @@ internal static class DiskCapacityResolver
         var flbasValue = namespaceData[26];
         // Bit 4 of FLBAS is set for extended, metadata-bearing layouts, where
         // blocks-times-size is not the data capacity, so those are rejected.
-        var namespaceIsExtendedLbaOnly = (flbasValue & 0x10) != 0;
+        var namespaceUsesExtendedLba = (flbasValue & 0x10) != 0;
         // Bits 0-3 are the low and bits 5-6 the high bits of the format index.
         var formattedLbaIndex = (flbasValue & 0x0F) | ((flbasValue & 0x60) >> 1);
         // Each LBA format descriptor is 4 bytes; index 3 gives offset 140, and the data-size
         // exponent sits at byte 2 of the entry.
         var lbaFormatOffset = 128 + formattedLbaIndex * 4;
-        if (namespaceIsExtendedLbaOnly ||
+        if (namespaceUsesExtendedLba ||
             lbaFormatOffset < 128 ||
             lbaFormatOffset + 4 > namespaceData.Length)
         {
